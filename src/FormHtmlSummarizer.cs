@@ -39,6 +39,8 @@ namespace InfinitiFormSummaryExtension
         public string GenerateSummary(SummaryType summaryType = SummaryType.Screen)
         {
             var summaryTemplate = new SummaryTemplate(_summarySettings.HtmlTemplatePath, summaryType);
+            // Groups belong to one summary, so a print summary after a screen one starts afresh.
+            _summaryGroups.Clear();
             var summaryHtml = summaryTemplate.Body;
 
             // Only the print body carries the project placeholders, so a screen summary leaves any
