@@ -51,10 +51,25 @@ namespace InfinitiFormSummaryExtension.Example
             var writer = new StringWriter();
             formSummary.WriteHtml("q10", summaryProperties, writer);
             Console.WriteLine("Form Summary question on screen: " + writer);
+
+            // Summary Card questions: one names the data-source question, one a text question.
+            var summaryCard = extensions.OfType<CustomQuestionExtension>().First(e => e.ExtensionIdentity.Name == "Summary Card");
+            foreach (var cardQuestion in new[] { "12", "13" })
+            {
+                var cardProperties = new CustomQuestionProperties { Question = session.FindQuestion(cardQuestion) };
+                cardProperties.Inputs[summaryCard.GetAvailableInputs().Single().Id] = cardQuestion == "12" ? "11" : "1";
+                summaryCard.InitialiseInputs(cardProperties);
+                writer = new StringWriter();
+                summaryCard.WriteHtml("q" + cardQuestion, cardProperties, writer);
+                var file = Path.Combine(outputFolder, "summary-card-" + cardQuestion + ".html");
+                File.WriteAllText(file, writer.ToString());
+                Console.WriteLine("Summary Card question {0} written to {1}", cardQuestion, file);
+            }
         }
 
         /// <summary>
-        /// A form of four pages, all visited, the last holding the Form Summary question.
+        /// A form of four pages, all visited, the last holding the Form Summary question, a data-source
+        /// question and two Summary Card questions.
         /// </summary>
         static WizardSession SampleForm()
         {
@@ -91,7 +106,12 @@ namespace InfinitiFormSummaryExtension.Example
             children.Rows.Add(new RepeatingSectionRow { Children = { Ask(8, "Child's name", QuestionType.QuestionTypeEnum.Text, Said("Tom")), Ask(9, "Age", QuestionType.QuestionTypeEnum.Text, Said("7")) } });
             children.Rows.Add(new RepeatingSectionRow { Children = { Ask(8, "Child's name", QuestionType.QuestionTypeEnum.Text, Said("Sue")), Ask(9, "Age", QuestionType.QuestionTypeEnum.Text) } });
             session.AddPage("Children", children);
-            session.AddPage("Summary", Ask(10, "Form summary", QuestionType.QuestionTypeEnum.CustomQuestion));
+            var contacts = new DatasourceQuestion { QuestionModel = { Id = 11, Text = "Contacts" } };
+            contacts.Answers.Add(new DatasourceAnswer { AnswerModel = { Name = "Name" }, Values = { "Bob Jones", "Cara <Lee>" } });
+            contacts.Answers.Add(new DatasourceAnswer { AnswerModel = { Name = "Email" }, Values = { "bob@example.com", "cara@example.com" } });
+            contacts.Answers.Add(new DatasourceAnswer { AnswerModel = { Name = "Phone" }, Values = { "555 0101", "555 0102 & 555 0103" } });
+            session.AddPage("Summary", Ask(10, "Form summary", QuestionType.QuestionTypeEnum.CustomQuestion), contacts,
+                Ask(12, "Contact cards", QuestionType.QuestionTypeEnum.CustomQuestion), Ask(13, "Broken cards", QuestionType.QuestionTypeEnum.CustomQuestion));
             return session;
         }
 
