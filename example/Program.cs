@@ -1,5 +1,7 @@
 using Intelledox.Controller;
+using Intelledox.Extension;
 using Intelledox.Extension.CustomQuestion;
+using Intelledox.Extension.State;
 using Intelledox.QAWizard;
 using System;
 using System.Collections.Specialized;
@@ -22,7 +24,7 @@ namespace InfinitiFormSummaryExtension.Example
         {
             var outputFolder = Directory.CreateDirectory(args.Length > 0 ? args[0] : "output").FullName;
             var extensions = Assembly.Load("InfinitiFormSummaryExtension").GetTypes()
-                .Where(t => !t.IsAbstract && typeof(CustomQuestionExtension).IsAssignableFrom(t))
+                .Where(t => !t.IsAbstract && (typeof(CustomQuestionExtension).IsAssignableFrom(t) || typeof(StateExtension).IsAssignableFrom(t)))
                 .Select(Activator.CreateInstance).ToList();
             var formSummary = extensions.OfType<CustomQuestionExtension>().First(e => e.ExtensionIdentity.Name == "Form Summary");
 
@@ -65,6 +67,17 @@ namespace InfinitiFormSummaryExtension.Example
                 File.WriteAllText(file, writer.ToString());
                 Console.WriteLine("Summary Card question {0} written to {1}", cardQuestion, file);
             }
+
+            // Saving progress when the furthest page reached is the second of four.
+            session.MaximumVisitedPageIndex = 1;
+            writer = new StringWriter();
+            extensions.OfType<StateExtension>().Single().WriteHtml(new StateProperties
+            {
+                Context = new ExtensionContext { BusinessUnitGuid = session.BusinessUnitGuid, Wizard = session }
+            }, writer);
+            var progressFile = Path.Combine(outputFolder, "save-progress.html");
+            File.WriteAllText(progressFile, writer.ToString());
+            Console.WriteLine("Form Summary State written to " + progressFile);
         }
 
         /// <summary>
