@@ -186,146 +186,7 @@ namespace InfinitiFormSummaryExtension
                         "Form Summary Extension module license key not found.");
                 }
 
-                var settings = GetActionSettings(properties);
-
-                if (settings.GenerateOutputDocument)
-                {
-                    // Page links only work in the on-screen summary, so they are turned off for a
-                    // stored document.
-                    settings.IncludePageLinks = false;
-                    var formSummarizer = new FormHtmlSummarizer(properties.Context.Wizard, settings);
-                    var summaryOutputHtml = formSummarizer.GenerateSummary(FormHtmlSummarizer.SummaryType.Print);
-
-                    var formatName = Enum.GetName(typeof(FormSummaryConnectorSettings.OutputFormatType), settings.OutputFormat);
-                    // The lower-cased enum name is the file extension, for example Docx gives
-                    // ".docx".
-                    var fileextension = "." + formatName.ToLower();
-
-                    if (string.IsNullOrWhiteSpace(settings.OutputFilename)) settings.OutputFilename = properties.Context.Wizard.SaveAnswerFileName;
-                    // Any extension is removed from the name, so the extension used is always the
-                    // one for the chosen format.
-                    settings.OutputFilename = Path.GetFileNameWithoutExtension(settings.OutputFilename);
-
-                    var docstream = new MemoryStream();
-
-                    if (settings.OutputFormat == FormSummaryConnectorSettings.OutputFormatType.Html)
-                    {
-                        // The writer is not disposed. Disposing it would close docstream, which is
-                        // still needed for storing and emailing.
-                        StreamWriter writer = new StreamWriter(docstream);
-                        await writer.WriteAsync(summaryOutputHtml);
-                        await writer.FlushAsync();
-                        docstream.Position = 0;
-                    }
-                    else
-                    {
-                        Aspose.Words.SaveFormat targetFormat = Aspose.Words.SaveFormat.Pdf;
-                        // The enum names match Aspose SaveFormat names. If parsing fails,
-                        // targetFormat is reset to its default value rather than keeping Pdf.
-                        Enum.TryParse(formatName, out targetFormat);
-
-                        var builder = new Aspose.Words.DocumentBuilder();
-                        builder.Document = new Aspose.Words.Document();
-                        builder.InsertHtml(summaryOutputHtml);
-
-                        if (!string.IsNullOrEmpty(settings.PageNumberTemplate))
-                        {
-                            // The footer text goes in the primary footer. Font defaults are set
-                            // first so the format string can override them.
-                            builder.MoveToHeaderFooter(Aspose.Words.HeaderFooterType.FooterPrimary);
-                            builder.Font.Color = System.Drawing.Color.DarkGray;
-                            builder.Font.Name = "Arial";
-                            builder.Font.Size = 10;
-
-                            if (!string.IsNullOrEmpty(settings.PageNumberFormat))
-                            {
-                                // The format is a list of "name:value" pairs separated by
-                                // semicolons, for example "font:Arial;size:9;align:right". A part
-                                // without a colon makes the index throw, and the action fails.
-                                foreach (var formatComponent in settings.PageNumberFormat.TrimEnd(';').Split(';'))
-                                {
-                                    var formatCompName = formatComponent.Split(new char[] { ':' }, 2)[0].Trim();
-                                    var formatCompVal = formatComponent.Split(new char[] { ':' }, 2)[1].Trim();
-
-                                    switch (formatCompName.ToLower())
-                                    {
-                                        case "font":
-                                            builder.Font.Name = formatCompVal;
-                                            break;
-                                        case "size":
-                                            // The size is parsed with the server's culture. Text
-                                            // that is not a number throws.
-                                            builder.Font.Size = double.Parse(formatCompVal);
-                                            break;
-                                        case "color":
-                                            builder.Font.Color = System.Drawing.Color.FromName(formatCompVal);
-                                            break;
-                                        case "align":
-                                            if (formatCompVal.Equals("right", StringComparison.OrdinalIgnoreCase))
-                                            {
-                                                builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Right;
-                                            }
-                                            else if (formatCompVal.Equals("left", StringComparison.OrdinalIgnoreCase)) builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Left;
-                                            else if (formatCompVal.Equals("centre", StringComparison.OrdinalIgnoreCase)) builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
-                                            else if (formatCompVal.Equals("center", StringComparison.OrdinalIgnoreCase)) builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
-
-                                            break;
-                                    }
-                                }
-                            }
-
-                            int componentIndex = 0;
-                            // Tokens separated by spaces. "{{page}}" and "{{numpages}}" become
-                            // live fields, for example "Page {{page}} of {{numpages}}", and other
-                            // text is written as is.
-                            foreach (var pageNumComponent in settings.PageNumberTemplate.Split(' '))
-                            {
-                                if (componentIndex > 0) builder.Write(" ");
-
-                                if (pageNumComponent.Equals("{{page}}", StringComparison.OrdinalIgnoreCase))
-                                    builder.InsertField(Aspose.Words.Fields.FieldType.FieldPage, true);
-                                else if (pageNumComponent.Equals("{{numpages}}", StringComparison.OrdinalIgnoreCase))
-                                    builder.InsertField(Aspose.Words.Fields.FieldType.FieldNumPages, true);
-                                else builder.Write(pageNumComponent);
-
-                                componentIndex++;
-                            }
-                        }
-
-                        builder.Document.Save(docstream, targetFormat);
-                        docstream.Position = 0;
-                    }
-
-                    await DocumentController.InsertAsync(
-                        Guid.NewGuid(),
-                        fileextension,
-                        properties.Context.JobGuid,
-                        properties.Context.UserGuid,
-                        settings.OutputFilename,
-                        DateTime.UtcNow,
-                        docstream,
-                        Guid.Empty,
-                        false,
-                        string.Empty,
-                        false,
-                        true
-                    );
-
-                    if (settings.EmailSummary)
-                    {
-                        // Rewinds the stream because storing the document may have read it to the
-                        // end.
-                        docstream.Position = 0;
-                        List<Attachment> attachments = new List<Attachment>() { new Attachment(docstream, settings.OutputFilename + fileextension) };
-
-                        EmailHelper.SendEmail(string.Empty, Guid.NewGuid(), settings.EmailSubject, 
-                            settings.EmailTo.ToArray(), null, null
-                            , settings.EmailFrom, string.Empty
-                            , settings.EmailBody, settings.EmailFrom, null, attachments,
-                            properties.Context.BusinessUnitGuid,
-                            properties.Context.Wizard.ProjectGuid);
-                    }
-                }
+                await CreateSummaryDocumentAsync(properties);
 
                 result.Result = Intelledox.QAWizard.Design.ActionResultType.Success;
             }
@@ -336,6 +197,154 @@ namespace InfinitiFormSummaryExtension
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The action's work behind the licence check: renders, stores and emails the summary
+        /// document.
+        /// </summary>
+        internal async System.Threading.Tasks.Task CreateSummaryDocumentAsync(ActionProperties properties)
+        {
+            var settings = GetActionSettings(properties);
+
+            if (settings.GenerateOutputDocument)
+            {
+                // Page links only work in the on-screen summary, so they are turned off for a
+                // stored document.
+                settings.IncludePageLinks = false;
+                var formSummarizer = new FormHtmlSummarizer(properties.Context.Wizard, settings);
+                var summaryOutputHtml = formSummarizer.GenerateSummary(FormHtmlSummarizer.SummaryType.Print);
+
+                var formatName = Enum.GetName(typeof(FormSummaryConnectorSettings.OutputFormatType), settings.OutputFormat);
+                // The lower-cased enum name is the file extension, for example Docx gives
+                // ".docx".
+                var fileextension = "." + formatName.ToLower();
+
+                if (string.IsNullOrWhiteSpace(settings.OutputFilename)) settings.OutputFilename = properties.Context.Wizard.SaveAnswerFileName;
+                // Any extension is removed from the name, so the extension used is always the
+                // one for the chosen format.
+                settings.OutputFilename = Path.GetFileNameWithoutExtension(settings.OutputFilename);
+
+                var docstream = new MemoryStream();
+
+                if (settings.OutputFormat == FormSummaryConnectorSettings.OutputFormatType.Html)
+                {
+                    // The writer is not disposed. Disposing it would close docstream, which is
+                    // still needed for storing and emailing.
+                    StreamWriter writer = new StreamWriter(docstream);
+                    await writer.WriteAsync(summaryOutputHtml);
+                    await writer.FlushAsync();
+                    docstream.Position = 0;
+                }
+                else
+                {
+                    Aspose.Words.SaveFormat targetFormat = Aspose.Words.SaveFormat.Pdf;
+                    // The enum names match Aspose SaveFormat names. If parsing fails,
+                    // targetFormat is reset to its default value rather than keeping Pdf.
+                    Enum.TryParse(formatName, out targetFormat);
+
+                    var builder = new Aspose.Words.DocumentBuilder();
+                    builder.Document = new Aspose.Words.Document();
+                    builder.InsertHtml(summaryOutputHtml);
+
+                    if (!string.IsNullOrEmpty(settings.PageNumberTemplate))
+                    {
+                        // The footer text goes in the primary footer. Font defaults are set
+                        // first so the format string can override them.
+                        builder.MoveToHeaderFooter(Aspose.Words.HeaderFooterType.FooterPrimary);
+                        builder.Font.Color = System.Drawing.Color.DarkGray;
+                        builder.Font.Name = "Arial";
+                        builder.Font.Size = 10;
+
+                        if (!string.IsNullOrEmpty(settings.PageNumberFormat))
+                        {
+                            // The format is a list of "name:value" pairs separated by
+                            // semicolons, for example "font:Arial;size:9;align:right". A part
+                            // without a colon makes the index throw, and the action fails.
+                            foreach (var formatComponent in settings.PageNumberFormat.TrimEnd(';').Split(';'))
+                            {
+                                var formatCompName = formatComponent.Split(new char[] { ':' }, 2)[0].Trim();
+                                var formatCompVal = formatComponent.Split(new char[] { ':' }, 2)[1].Trim();
+
+                                switch (formatCompName.ToLower())
+                                {
+                                    case "font":
+                                        builder.Font.Name = formatCompVal;
+                                        break;
+                                    case "size":
+                                        // The size is parsed with the server's culture. Text
+                                        // that is not a number throws.
+                                        builder.Font.Size = double.Parse(formatCompVal);
+                                        break;
+                                    case "color":
+                                        builder.Font.Color = System.Drawing.Color.FromName(formatCompVal);
+                                        break;
+                                    case "align":
+                                        if (formatCompVal.Equals("right", StringComparison.OrdinalIgnoreCase))
+                                        {
+                                            builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Right;
+                                        }
+                                        else if (formatCompVal.Equals("left", StringComparison.OrdinalIgnoreCase)) builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Left;
+                                        else if (formatCompVal.Equals("centre", StringComparison.OrdinalIgnoreCase)) builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
+                                        else if (formatCompVal.Equals("center", StringComparison.OrdinalIgnoreCase)) builder.ParagraphFormat.Alignment = Aspose.Words.ParagraphAlignment.Center;
+
+                                        break;
+                                }
+                            }
+                        }
+
+                        int componentIndex = 0;
+                        // Tokens separated by spaces. "{{page}}" and "{{numpages}}" become
+                        // live fields, for example "Page {{page}} of {{numpages}}", and other
+                        // text is written as is.
+                        foreach (var pageNumComponent in settings.PageNumberTemplate.Split(' '))
+                        {
+                            if (componentIndex > 0) builder.Write(" ");
+
+                            if (pageNumComponent.Equals("{{page}}", StringComparison.OrdinalIgnoreCase))
+                                builder.InsertField(Aspose.Words.Fields.FieldType.FieldPage, true);
+                            else if (pageNumComponent.Equals("{{numpages}}", StringComparison.OrdinalIgnoreCase))
+                                builder.InsertField(Aspose.Words.Fields.FieldType.FieldNumPages, true);
+                            else builder.Write(pageNumComponent);
+
+                            componentIndex++;
+                        }
+                    }
+
+                    builder.Document.Save(docstream, targetFormat);
+                    docstream.Position = 0;
+                }
+
+                await DocumentController.InsertAsync(
+                    Guid.NewGuid(),
+                    fileextension,
+                    properties.Context.JobGuid,
+                    properties.Context.UserGuid,
+                    settings.OutputFilename,
+                    DateTime.UtcNow,
+                    docstream,
+                    Guid.Empty,
+                    false,
+                    string.Empty,
+                    false,
+                    true
+                );
+
+                if (settings.EmailSummary)
+                {
+                    // Rewinds the stream because storing the document may have read it to the
+                    // end.
+                    docstream.Position = 0;
+                    List<Attachment> attachments = new List<Attachment>() { new Attachment(docstream, settings.OutputFilename + fileextension) };
+
+                    EmailHelper.SendEmail(string.Empty, Guid.NewGuid(), settings.EmailSubject, 
+                        settings.EmailTo.ToArray(), null, null
+                        , settings.EmailFrom, string.Empty
+                        , settings.EmailBody, settings.EmailFrom, null, attachments,
+                        properties.Context.BusinessUnitGuid,
+                        properties.Context.Wizard.ProjectGuid);
+                }
+            }
         }
 
         /// <summary>
