@@ -1,5 +1,6 @@
 using Intelledox.Controller;
 using Intelledox.Extension;
+using Intelledox.Extension.Action;
 using Intelledox.Extension.CustomQuestion;
 using Intelledox.Extension.State;
 using Intelledox.QAWizard;
@@ -24,7 +25,8 @@ namespace InfinitiFormSummaryExtension.Example
         {
             var outputFolder = Directory.CreateDirectory(args.Length > 0 ? args[0] : "output").FullName;
             var extensions = Assembly.Load("InfinitiFormSummaryExtension").GetTypes()
-                .Where(t => !t.IsAbstract && (typeof(CustomQuestionExtension).IsAssignableFrom(t) || typeof(StateExtension).IsAssignableFrom(t)))
+                .Where(t => !t.IsAbstract && (typeof(CustomQuestionExtension).IsAssignableFrom(t) || typeof(StateExtension).IsAssignableFrom(t)
+                    || typeof(ActionConnector).IsAssignableFrom(t)))
                 .Select(Activator.CreateInstance).ToList();
             var formSummary = extensions.OfType<CustomQuestionExtension>().First(e => e.ExtensionIdentity.Name == "Form Summary");
 
@@ -78,6 +80,26 @@ namespace InfinitiFormSummaryExtension.Example
             var progressFile = Path.Combine(outputFolder, "save-progress.html");
             File.WriteAllText(progressFile, writer.ToString());
             Console.WriteLine("Form Summary State written to " + progressFile);
+
+            // The Form Summary action as a workflow runs it, storing into and mailing to folders
+            // under the output folder.
+            var action = extensions.OfType<ActionConnector>().Single();
+            DocumentController.DocumentFolder = Path.Combine(outputFolder, "documents");
+            EmailHelper.PickupFolder = Path.Combine(outputFolder, "mail");
+            var actionProperties = new ActionProperties
+            {
+                Context = new ExtensionContext { BusinessUnitGuid = session.BusinessUnitGuid, Wizard = session, JobGuid = Guid.NewGuid(), UserGuid = session.UserGuid }
+            };
+            foreach (var input in new[] { "Output format=Docx", "Output filename=Membership summary", "Exclude pages=Summary",
+                "Page Number Template=Page {{page}} of {{numpages}}", "Page Number Format=font:Arial;size:9;align:right",
+                "Email Summary=true", "Email To=ann@example.com", "Email To=office@example.com" })
+            {
+                var nameValue = input.Split(new[] { '=' }, 2);
+                actionProperties.ActionInputs.Add(new ActionInput { ElementTypeId = action.GetAvailableInputs().Single(i => i.Name.StartsWith(nameValue[0])).Id, OutputValue = nameValue[1] });
+            }
+            var result = action.RunAsync(actionProperties).Result;
+            Console.WriteLine("Form Summary action: " + result.Result);
+            foreach (var message in session.Messages) Console.WriteLine("  {0}: {1}", message.Level, message.Text);
         }
 
         /// <summary>
