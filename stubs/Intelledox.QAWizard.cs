@@ -24,8 +24,7 @@ namespace Intelledox.QAWizard
 
     public enum UnitsOfMeasure
     {
-        Pixel,
-        Millimetre
+        Pixel
     }
 
     public class QuestionType
