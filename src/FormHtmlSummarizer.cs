@@ -14,11 +14,12 @@ namespace InfinitiFormSummaryExtension
 {
     public partial class FormHtmlSummarizer
     {
-        /// <summary>
-        /// In print mode GenerateSummary overwrites ListSeparator on this object, so a settings
-        /// instance shared with a later screen summary keeps the print separator.
-        /// </summary>
         private FormSummaryConnectorSettings _summarySettings;
+        /// <summary>
+        /// The separator of the summary being built: ListSeparator on screen, PrintListSeparator in
+        /// print, so the shared settings are left unchanged.
+        /// </summary>
+        private string _listSeparator;
         private WizardSession _wizardSession;
         /// <summary>
         /// Keyed group entries whose label and value placeholders are filled after all pages are
@@ -41,6 +42,7 @@ namespace InfinitiFormSummaryExtension
             var summaryTemplate = new SummaryTemplate(_summarySettings.HtmlTemplatePath, summaryType);
             // Groups belong to one summary, so a print summary after a screen one starts afresh.
             _summaryGroups.Clear();
+            _listSeparator = _summarySettings.ListSeparator;
             var summaryHtml = summaryTemplate.Body;
 
             // Only the print body carries the project placeholders, so a screen summary leaves any
@@ -48,7 +50,7 @@ namespace InfinitiFormSummaryExtension
             if (summaryType == SummaryType.Print)
             {
                 // Override the list separator
-                _summarySettings.ListSeparator = _summarySettings.PrintListSeparator;
+                _listSeparator = _summarySettings.PrintListSeparator;
 
                 // The user may not be found. Then the name placeholder becomes empty rather than
                 // failing.

@@ -68,7 +68,7 @@ namespace InfinitiFormSummaryExtension
                     var choices = question.Answers.Where(a => a.IsSelected || _summarySettings.IncludeAllChoices)
                         .Select(a => (a.IsSelected ? summaryTemplate.MultiChoiceSelected : summaryTemplate.MultiChoiceUnselected)
                             .Replace("{{choice}}", WebUtility.HtmlEncode(a.Value)));
-                    return summaryTemplate.MultiChoice.Replace("{{choices}}", string.Join(_summarySettings.ListSeparator, choices));
+                    return summaryTemplate.MultiChoice.Replace("{{choices}}", string.Join(_listSeparator, choices));
                 case QuestionType.QuestionTypeEnum.Image:
                     var image = question.Answers.FirstOrDefault(a => a.ImageBinary != null);
                     if (image == null) return string.Empty;
@@ -83,7 +83,7 @@ namespace InfinitiFormSummaryExtension
             var values = question.Answers.Where(a => !string.IsNullOrEmpty(a.Value)).Select(a => a.Value).ToList();
             if (values.Count == 0) return string.Empty;
             if (question.QuestionModel.QuestionTypeID == QuestionType.QuestionTypeEnum.Password && !_summarySettings.ShowPasswordText) return "********";
-            return string.Join(_summarySettings.ListSeparator, values.Select(WebUtility.HtmlEncode));
+            return string.Join(_listSeparator, values.Select(WebUtility.HtmlEncode));
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace InfinitiFormSummaryExtension
 
             if (!string.IsNullOrEmpty(answer))
             {
-                groupItem.AnswerBreaks.Add(groupItem.AnswerValues.Count, _summarySettings.ListSeparator);
+                groupItem.AnswerBreaks.Add(groupItem.AnswerValues.Count, _listSeparator);
                 groupItem.AnswerValues.Add(groupItem.AnswerValues.Count, answer);
             }
             return output;
