@@ -48,10 +48,10 @@ namespace InfinitiFormSummaryExtension
             //Get the settings
             var dataQuestionId = props.GetInputValue<int>(_Input_DataQuestionId, 0);
             // The input is read as an integer question id, defaulting to 0 when unset; if no
-            // question is found, q is null and the type check throws.
+            // question is found, the error message is written.
             Question q = props.Question.WizardFragment.WizardSession.FindQuestion(dataQuestionId.ToString());
             
-            if (q.QuestionModel.QuestionTypeID == QuestionType.QuestionTypeEnum.DatasourceQuestion)
+            if (q != null && q.QuestionModel.QuestionTypeID == QuestionType.QuestionTypeEnum.DatasourceQuestion)
             {
                 //This question
                 var q2 = (DatasourceQuestion)q;
