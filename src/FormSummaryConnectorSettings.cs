@@ -119,9 +119,7 @@ namespace InfinitiFormSummaryExtension
             var iconStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(iconFilename);
             try
             {
-                // The array is one byte longer than the stream, so the returned buffer always ends
-                // with an extra zero byte.
-                iconArray = new byte[Convert.ToInt32(iconStream.Length) + 1];
+                iconArray = new byte[Convert.ToInt32(iconStream.Length)];
                 // A single Read call is relied on to fill the buffer; any exception inside the try
                 // is swallowed and the array is still returned.
                 iconStream.Read(iconArray, 0, Convert.ToInt32(iconStream.Length));

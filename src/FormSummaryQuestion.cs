@@ -142,8 +142,7 @@ namespace InfinitiFormSummaryExtension
         }
 
         /// <summary>
-        /// Same loading rules as FormSummaryConnectorSettings.GetIcon, including the extra trailing
-        /// zero byte.
+        /// Same loading rules as FormSummaryConnectorSettings.GetIcon.
         /// </summary>
         private byte[] GetIcon(string iconFilename)
         {
@@ -152,7 +151,7 @@ namespace InfinitiFormSummaryExtension
             var iconStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(iconFilename);
             try
             {
-                iconArray = new byte[Convert.ToInt32(iconStream.Length) + 1];
+                iconArray = new byte[Convert.ToInt32(iconStream.Length)];
                 iconStream.Read(iconArray, 0, Convert.ToInt32(iconStream.Length));
             }
             catch(Exception)
