@@ -24,20 +24,20 @@ namespace InfinitiFormSummaryExtension
             //Does this template have parameterized answer values?
             string resultAnswerPattern = string.Empty;
             // When the start marker is missing, IndexOf gives -1 and adding the marker length
-            // makes s positive, so the s > -1 test does not catch that case; for example s becomes
-            // -1 + 27 = 26.
-            int s = card.IndexOf(PH_ANSWERLIST_START) + PH_ANSWERLIST_START.Length;
-            int e = card.LastIndexOf(PH_ANSWERLIST_END);
-            if (s > -1 && e > -1)
+            // makes answerListStart positive, so the answerListStart > -1 test does not catch that
+            // case; for example answerListStart becomes -1 + 27 = 26.
+            int answerListStart = card.IndexOf(PH_ANSWERLIST_START) + PH_ANSWERLIST_START.Length;
+            int answerListEnd = card.LastIndexOf(PH_ANSWERLIST_END);
+            if (answerListStart > -1 && answerListEnd > -1)
             {
-                resultAnswerPattern = card.Substring(s, e - s);
+                resultAnswerPattern = card.Substring(answerListStart, answerListEnd - answerListStart);
                 //Generate answer values
                 string renderedAnswerList = string.Empty;
-                foreach (KeyValuePair<string, string> e2 in CardData)
+                foreach (KeyValuePair<string, string> cardField in CardData)
                 {
                     // The answer-list block is repeated once per key in CardData's enumeration
                     // order, with names and values HTML-encoded.
-                    renderedAnswerList += resultAnswerPattern.Replace(PH_ANSWERNAME, WebUtility.HtmlEncode(e2.Key)).Replace(PH_ANSWERVALUE, WebUtility.HtmlEncode(e2.Value));
+                    renderedAnswerList += resultAnswerPattern.Replace(PH_ANSWERNAME, WebUtility.HtmlEncode(cardField.Key)).Replace(PH_ANSWERVALUE, WebUtility.HtmlEncode(cardField.Value));
                 }
                 // This replaces every copy of the block's inner text, not just the one between the
                 // markers.
@@ -47,11 +47,11 @@ namespace InfinitiFormSummaryExtension
             card = card.Replace(PH_CARDTYPE, CardType);
 
             //Replace the templates
-            foreach (KeyValuePair<string, string> e2 in CardData)
+            foreach (KeyValuePair<string, string> cardField in CardData)
             {
                 // Field placeholders use the lower-cased key, so a key "Email" fills "{{email}}";
                 // keys differing only in case fill the same placeholder.
-                card = card.Replace("{{" + e2.Key.ToLower() + "}}", WebUtility.HtmlEncode(e2.Value));
+                card = card.Replace("{{" + cardField.Key.ToLower() + "}}", WebUtility.HtmlEncode(cardField.Value));
             }
 
             return card;
