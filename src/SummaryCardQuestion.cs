@@ -38,7 +38,7 @@ namespace InfinitiFormSummaryExtension
         public override List<AvailableInput> GetAvailableInputs()
         {
             return new List<AvailableInput>() {
-                            new AvailableInput() {Id=new Guid("e5792c5f-471b-41d6-a7bb-ceb75b01b7b4"),Name="Data Question ID"}
+                            new AvailableInput() {Id=_Input_DataQuestionId,Name="Data Question ID"}
             };
         }
 
@@ -49,18 +49,18 @@ namespace InfinitiFormSummaryExtension
             var dataQuestionId = props.GetInputValue<int>(_Input_DataQuestionId, 0);
             // The input is read as an integer question id, defaulting to 0 when unset; if no
             // question is found, the error message is written.
-            Question q = props.Question.WizardFragment.WizardSession.FindQuestion(dataQuestionId.ToString());
+            Question dataQuestion = props.Question.WizardFragment.WizardSession.FindQuestion(dataQuestionId.ToString());
             
-            if (q != null && q.QuestionModel.QuestionTypeID == QuestionType.QuestionTypeEnum.DatasourceQuestion)
+            if (dataQuestion != null && dataQuestion.QuestionModel.QuestionTypeID == QuestionType.QuestionTypeEnum.DatasourceQuestion)
             {
                 //This question
-                var q2 = (DatasourceQuestion)q;
+                var datasourceQuestion = (DatasourceQuestion)dataQuestion;
 
                 //Get the data source record
                 List<Dictionary<string,string>> dataResults = new List<Dictionary<string,string>>();
                 // Each answer is one column. The first builds one dictionary per row, and later
                 // answers add their value to the row at the same index.
-                foreach (DatasourceAnswer answer in q2.Answers)
+                foreach (DatasourceAnswer answer in datasourceQuestion.Answers)
                 {
                     if(dataResults.Count == 0)
                     {
@@ -94,11 +94,11 @@ namespace InfinitiFormSummaryExtension
                 string renderedCards = styles;
                 foreach (var record in dataResults)
                 {
-                    SummaryCard c = new SummaryCard();
-                    c.CardData = record;
-                    c.CardTemplate = cardTemplateBase;
-                    c.CardType = "Contact";
-                    renderedCards += c.RenderCard();
+                    SummaryCard card = new SummaryCard();
+                    card.CardData = record;
+                    card.CardTemplate = cardTemplateBase;
+                    card.CardType = "Contact";
+                    renderedCards += card.RenderCard();
                 }
                 writer.Write(renderedCards);
             }
