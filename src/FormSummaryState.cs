@@ -42,16 +42,15 @@ namespace InfinitiFormSummaryExtension
             var summary = summarizer.GenerateSummary(FormHtmlSummarizer.SummaryType.Screen);
 
             string htmlContent = string.Empty;
-            var _assembly = Assembly.GetExecutingAssembly();
+            var assembly = Assembly.GetExecutingAssembly();
             var resourceName = "InfinitiFormSummaryExtension.FormSummaryStateUI.html";
 
             // The HTML resource must be embedded under this exact name; if it is absent, the
             // StreamReader constructor throws on the null stream.
-            using (Stream stream = _assembly.GetManifestResourceStream(resourceName))
+            using (Stream stream = assembly.GetManifestResourceStream(resourceName))
             using (StreamReader reader = new StreamReader(stream))
             {
-                var line = reader.ReadToEnd();
-                htmlContent += line;
+                htmlContent += reader.ReadToEnd();
             }
             // Every "{{summaryui}}" placeholder in the template receives the same summary HTML.
             htmlContent = htmlContent.Replace("{{summaryui}}", summary);
