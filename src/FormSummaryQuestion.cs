@@ -136,9 +136,7 @@ namespace InfinitiFormSummaryExtension
             // The page holding this question is always excluded so the summary does not list
             // itself; the Contains check avoids a duplicate entry.
             if (!connSettings.ExcludePages.Contains(page.PageModel.Name)) connSettings.ExcludePages.Add(page.PageModel.Name);
-            var summarizer = new FormHtmlSummarizer(props.Question.WizardFragment.WizardSession, connSettings);
-            
-            return summarizer;
+            return new FormHtmlSummarizer(props.Question.WizardFragment.WizardSession, connSettings);
         }
 
         /// <summary>
