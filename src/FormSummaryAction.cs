@@ -356,63 +356,63 @@ namespace InfinitiFormSummaryExtension
             // Load default settings for the settings here
             var output = new FormSummaryConnectorSettings(properties.Context.BusinessUnitGuid);
 
-            foreach (var currentAction in properties.ActionInputs)
+            foreach (var actionInput in properties.ActionInputs)
             {
-                if (currentAction.ElementTypeId == _attribute_OutputFormat)
+                if (actionInput.ElementTypeId == _attribute_OutputFormat)
                 {
                     // Look up the output format
-                    if (!System.Enum.TryParse(currentAction.OutputValue, true, out output.OutputFormat))
+                    if (!System.Enum.TryParse(actionInput.OutputValue, true, out output.OutputFormat))
                     {
                         LogMessage("Invalid value for setting [Output format]. Using default 'Pdf'.", properties.Context.Wizard);
                     }
                 }
-                else if (currentAction.ElementTypeId == _attribute_OutputFilename)
-                    output.OutputFilename = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_IncludeAllChoices)
-                    bool.TryParse(currentAction.OutputValue, out output.IncludeAllChoices);
-                else if (currentAction.ElementTypeId == _attribute_ShowPasswordText)
-                    bool.TryParse(currentAction.OutputValue, out output.ShowPasswordText);
-                else if (currentAction.ElementTypeId == _attribute_ListSeparator)
-                    output.PrintListSeparator = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_ExcludePages)
+                else if (actionInput.ElementTypeId == _attribute_OutputFilename)
+                    output.OutputFilename = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_IncludeAllChoices)
+                    bool.TryParse(actionInput.OutputValue, out output.IncludeAllChoices);
+                else if (actionInput.ElementTypeId == _attribute_ShowPasswordText)
+                    bool.TryParse(actionInput.OutputValue, out output.ShowPasswordText);
+                else if (actionInput.ElementTypeId == _attribute_ListSeparator)
+                    output.PrintListSeparator = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_ExcludePages)
                 {
-                    if (!string.IsNullOrWhiteSpace(currentAction.OutputValue))
+                    if (!string.IsNullOrWhiteSpace(actionInput.OutputValue))
                     {
                         // Page names are separated by "|", and empty names are skipped.
-                        output.ExcludePages.AddRange(currentAction.OutputValue.Split(new char[] { '|' }, System.StringSplitOptions.RemoveEmptyEntries));
+                        output.ExcludePages.AddRange(actionInput.OutputValue.Split(new char[] { '|' }, System.StringSplitOptions.RemoveEmptyEntries));
                     }
                 }
-                else if (currentAction.ElementTypeId == _attribute_SendEmail)
-                    bool.TryParse(currentAction.OutputValue, out output.EmailSummary);
-                else if (currentAction.ElementTypeId == _attribute_EmailTo)
+                else if (actionInput.ElementTypeId == _attribute_SendEmail)
+                    bool.TryParse(actionInput.OutputValue, out output.EmailSummary);
+                else if (actionInput.ElementTypeId == _attribute_EmailTo)
                 {
                     // Addresses are separated by semicolons and each one is trimmed. Empty parts
                     // are still added.
-                    foreach (var emailAddress in currentAction.OutputValue.Split(';'))
+                    foreach (var emailAddress in actionInput.OutputValue.Split(';'))
                     {
                         output.EmailTo.Add(emailAddress.Trim());
                     }
                 }
-                else if (currentAction.ElementTypeId == _attribute_EmailFrom)
-                    output.EmailFrom = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_EmailSubject)
-                    output.EmailSubject = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_EmailBody)
-                    output.EmailBody = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_CustomTemplateValue)
+                else if (actionInput.ElementTypeId == _attribute_EmailFrom)
+                    output.EmailFrom = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_EmailSubject)
+                    output.EmailSubject = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_EmailBody)
+                    output.EmailBody = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_CustomTemplateValue)
                 {
                     // Input is "key=value", split only at the first "=". Input without "=" throws,
                     // and a repeated key throws when it is added to the dictionary.
-                    var templateKey = currentAction.OutputValue.Split(new char[] { '=' }, 2)[0].Trim();
-                    var templateValue = currentAction.OutputValue.Split(new char[] { '=' }, 2)[1].Trim();
+                    var templateKey = actionInput.OutputValue.Split(new char[] { '=' }, 2)[0].Trim();
+                    var templateValue = actionInput.OutputValue.Split(new char[] { '=' }, 2)[1].Trim();
                     output.CustomTemplateValues.Add(templateKey, templateValue);
                 }
-                else if (currentAction.ElementTypeId == _attribute_PageNumberTemplate)
-                    output.PageNumberTemplate = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_PageNumberFormat)
-                    output.PageNumberFormat = currentAction.OutputValue;
-                else if (currentAction.ElementTypeId == _attribute_IncludeComments)
-                    bool.TryParse(currentAction.OutputValue, out output.IncludeComments);
+                else if (actionInput.ElementTypeId == _attribute_PageNumberTemplate)
+                    output.PageNumberTemplate = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_PageNumberFormat)
+                    output.PageNumberFormat = actionInput.OutputValue;
+                else if (actionInput.ElementTypeId == _attribute_IncludeComments)
+                    bool.TryParse(actionInput.OutputValue, out output.IncludeComments);
             }
 
             return output;
