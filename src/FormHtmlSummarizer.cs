@@ -67,14 +67,14 @@ namespace InfinitiFormSummaryExtension
 
                 if (_summarySettings.CustomTemplateValues != null)
                 {
-                    foreach (var tValue in _summarySettings.CustomTemplateValues)
+                    foreach (var templateValue in _summarySettings.CustomTemplateValues)
                     {
-                        var templateKey = tValue.Key;
+                        var templateKey = templateValue.Key;
                         // Keys may be given with or without braces. "ref" and "{{ref}}" both
                         // replace "{{ref}}", and values are HTML-encoded.
                         if (!templateKey.StartsWith("{{")) templateKey = "{{" + templateKey;
                         if (!templateKey.EndsWith("}}")) templateKey += "}}";
-                        summaryHtml = summaryHtml.Replace(templateKey, WebUtility.HtmlEncode(tValue.Value));
+                        summaryHtml = summaryHtml.Replace(templateKey, WebUtility.HtmlEncode(templateValue.Value));
                     }
                 }
             }
@@ -105,16 +105,16 @@ namespace InfinitiFormSummaryExtension
                         if (!_summarySettings.ExcludePages.Contains(page.PageModel.Name))
                         {
                             var questions = page.GetAllChildQuestions();
-                            foreach (var pq in questions)
+                            foreach (var pageQuestion in questions)
                             {
-                                foreach (var pqa in pq.Answers)
+                                foreach (var pageAnswer in pageQuestion.Answers)
                                 {
-                                    if (includePage && pqa.AnswerModel.Name.EndsWith("#summary-page-exclude", StringComparison.OrdinalIgnoreCase))
+                                    if (includePage && pageAnswer.AnswerModel.Name.EndsWith("#summary-page-exclude", StringComparison.OrdinalIgnoreCase))
                                     {
                                         includePage = false;
                                     }
 
-                                    if (!includePage && pqa.AnswerModel.Name.EndsWith("#summary-page-include", StringComparison.OrdinalIgnoreCase))
+                                    if (!includePage && pageAnswer.AnswerModel.Name.EndsWith("#summary-page-include", StringComparison.OrdinalIgnoreCase))
                                     {
                                         includePage = true;
                                     }
@@ -122,8 +122,8 @@ namespace InfinitiFormSummaryExtension
                                     // The marker flips the global collapsible setting for this
                                     // page. The page is collapsible when the setting and the flag
                                     // differ.
-                                    if ((_summarySettings.CollapsiblePages && pqa.AnswerModel.Name.EndsWith("#summary-page-notcollapsible"))
-                                        || (!_summarySettings.CollapsiblePages && pqa.AnswerModel.Name.EndsWith("#summary-page-collapsible"))
+                                    if ((_summarySettings.CollapsiblePages && pageAnswer.AnswerModel.Name.EndsWith("#summary-page-notcollapsible"))
+                                        || (!_summarySettings.CollapsiblePages && pageAnswer.AnswerModel.Name.EndsWith("#summary-page-collapsible"))
                                     )
                                     {
                                         collapsiblePage = true;
